@@ -3,7 +3,6 @@ using DRAVEVIO.Robotics.Controllers.MotionDomain;
 using DRAVEVIO.Robotics.Dcl.Cfg;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics;
-using DRAVEVIO.Robotics.Dcl.CmdServer;
 
 namespace DRAVEVIO.Robotics.Dcl.Motion
 {
@@ -152,7 +151,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             {
                 // A zero count or a null block skips marshaling and freeing, and the method
                 // returns an empty array rather than null.
-                if (count > 0 && data.ToInt32() != 0)
+                if (count > 0 && data != IntPtr.Zero)
                 {
                     try
                     {
@@ -163,8 +162,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                         for (int i = 0; i < count; i++)
                         {
                             // Get the pointer to the current structure
-                            int ptrData = System.Runtime.InteropServices.Marshal.ReadInt32(data, i * size);
-                            names[i] = System.Runtime.InteropServices.Marshal.PtrToStringUni(new IntPtr(ptrData));
+                            IntPtr ptrData = System.Runtime.InteropServices.Marshal.ReadIntPtr(data, i * size);
+                            names[i] = System.Runtime.InteropServices.Marshal.PtrToStringUni(ptrData);
                         }
                     }
                     catch (Exception exc)
@@ -445,7 +444,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 {
                     // A successful call with a null pointer means no unit name was reported. The
                     // method then returns false and leaves Name unchanged.
-                    if (data.ToInt32() != 0)
+                    if (data != IntPtr.Zero)
                     {
                         Name = MarshalString(data, true);
                         ret = true;
@@ -477,7 +476,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             try
             {
                 // A null pointer yields an empty string and nothing is freed.
-                if (ptr.ToInt32() != 0)
+                if (ptr != IntPtr.Zero)
                 {
                     name = System.Runtime.InteropServices.Marshal.PtrToStringUni((IntPtr)ptr);
 

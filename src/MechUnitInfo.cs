@@ -1,5 +1,5 @@
 using System;
-using DRAVEVIO.Robotics.Dcl.Resources;
+using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
 using DRAVEVIO.Robotics.Dcl.Internal;
 

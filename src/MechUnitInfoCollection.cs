@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using DRAVEVIO.Robotics.Dcl.Resources;
 
 namespace DRAVEVIO.Robotics.Dcl.Motion
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using DRAVEVIO.Robotics.Dcl.Internal;
-using DRAVEVIO.Robotics.Dcl.Resources;
+using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
 
 namespace DRAVEVIO.Robotics.Dcl.Motion
