@@ -66,7 +66,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     private bool _mechUnitClientConnected;
 
     MechUnitInfo _mechUnitInfo;
-    static MechUnitInfo _mechUnitType;
+    MechUnitInfo _mechUnitType;
     private CmdServer _cServer;
     private AxisInfoCollection _axes;
     private MethodCollection _resolverOffsetCalibMethods;
@@ -3934,7 +3934,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       return hRes;
     }
 
-    private static int GetPositionEx2(string url, out JointTarget target)
+    private int GetPositionEx2(string url, out JointTarget target)
     {
       target = new JointTarget();
 
