@@ -150,8 +150,12 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    centre[i] += point[i] / points.Count;
+                    centre[i] += point[i];
                 }
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                centre[i] /= points.Count;
             }
             double max = 0, min = double.MaxValue, sum = 0;
             foreach (double[] point in points)
