@@ -1056,7 +1056,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
               {
                 _cServer.Get(Url, "MotorCalibNames", args.ToString(), out str);
 
-                // skip get result if there was no calibrated axes to get the name of.
+                // skip get result if there was no calibrated axes to get the name of; an empty
+                // reply ends the loop.
                 if (str.Length > 0)
                 {
                   string pattern = @"-noelts,all,mark,cc\s*(?<noelts>\d+)\s*,\s*(?<all>\d+)\s*,\s*(?<mark>\d+)\s*,\s*(?<cc>\d+)";
@@ -1070,7 +1071,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
                   int noElts = int.Parse(m.Groups["noelts"].Value);
                   // The returned mark feeds the next request. A batch that fails before this line
-                  // leaves all and mark as they were, so the same request repeats.
+                  // ends the read with an error, and the cache is cleared.
                   all = m.Groups["all"].Value == "1";
                   mark = int.Parse(m.Groups["mark"].Value);
                   // What follows the cc number is the element list: two fields per axis, with ';'
@@ -1094,14 +1095,20 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                                     null,
                                     out res);
                 }
+                else
+                {
+                  all = true;
+                }
               }
               catch (GeneralException e)
               {
                 ExceptionHelp.TraceUnhandledSystemExceptions(this, "Axes", e);
+                throw;
               }
               catch (Exception e)
               {
                 ExceptionHelp.TraceUnhandledSystemExceptions(this, "Axes", e);
+                throw;
               }
             } while (!all);
           }
@@ -2366,7 +2373,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         Url = mechInfo.Url;
         _mechUnitInfo = mechInfo;
         _mechUnitType = mechInfo;
-        // The command server is created before connecting, so it exists even if the connect fails.
+        // The command server is created before connecting; a failed connect disposes it below.
         _cServer = CmdServer.CreateCmdServer();
 
         hRes = AdaptMechUnit.Connect(
@@ -2387,10 +2394,11 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         ExceptionHelp.GenerateException(this, "MechUnitEx", ex);
       }
 
-      // A failed connect raises an error after the counter was already incremented; the code after
-      // it runs only on success.
+      // A failed connect releases what was taken above, then raises an error; the code after it
+      // runs only on success.
       if (hRes < 0)
       {
+        Dispose();
         ExceptionHelp.GenerateException(
           this,
           "MechUnit",

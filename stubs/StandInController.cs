@@ -34,7 +34,7 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
                 {
                     _urls.Add(parts[0]);
                 }
-                _values[Key(parts[0], parts[1], parts[2])] = parts[3].Replace("\\t", "\t");
+                _values[Key(parts[0], parts[1], parts[2].Replace("\\t", "\t"))] = parts[3].Replace("\\t", "\t");
             }
         }
 

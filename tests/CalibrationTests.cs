@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using DRAVEVIO.Robotics.Dcl.Motion;
 using DRAVEVIO.Robotics.Dcl.Rapid;
@@ -92,6 +94,46 @@ namespace MotionTests
 
                     Assert.True(axis.CommutatorOffsetValid);
                 }
+            }
+        }
+
+        [Fact]
+        public void AxesComeInBatchesAndAFailingBatchIsAnError()
+        {
+            string station = StandIn.UnitUrl("STN_1"), orbit = StandIn.UnitUrl("ORBIT_1");
+            string secondBatch = StandIn.Get(station, "MotorCalibNames"), orbitAxes = StandIn.Get(orbit, "MotorCalibNames");
+            try
+            {
+                using (MechUnit unit = StandIn.Open("STN_1"))
+                {
+                    Assert.Equal(new[] { "stn1_1", "stn1_2" }, unit.Axes.ConvertAll(axis => axis.Name));
+                }
+
+                // A later batch that fails ends the read with an error, and one with no text ends it.
+                StandIn.Set(station, "MotorCalibNames", "no header\t");
+                using (MechUnit unit = StandIn.Open("STN_1"))
+                {
+                    Task<AxisInfoCollection> read = Task.Run(() => unit.Axes);
+                    Assert.IsType<GeneralException>(Assert.Throws<AggregateException>(() => read.Wait(10000)).InnerException);
+                    StandIn.Set(station, "MotorCalibNames", "");
+                    read = Task.Run(() => unit.Axes);
+                    Assert.True(read.Wait(10000));
+                    Assert.Single(read.Result);
+                }
+
+                // A first batch that fails is an error too, and the next read asks again.
+                StandIn.Set(orbit, "MotorCalibNames", "no header\t");
+                using (MechUnit unit = StandIn.Open("ORBIT_1"))
+                {
+                    Assert.Throws<GeneralException>(() => unit.Axes);
+                    StandIn.Set(orbit, "MotorCalibNames", orbitAxes);
+                    Assert.Equal(2, unit.Axes.Count);
+                }
+            }
+            finally
+            {
+                StandIn.Set(station, "MotorCalibNames", secondBatch);
+                StandIn.Set(orbit, "MotorCalibNames", orbitAxes);
             }
         }
 
