@@ -915,9 +915,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             string[] mechUnitIDs = new string[0];
             try
             {
-                // Coordination is taken from the first unit in MechUnits; an empty list ends in
-                // the catch and returns an empty array.
-                MechUnitInfo info = MechUnits[0];
+                // Coordination is taken from the active unit.
+                MechUnitInfo info = MechUnitInfo.CreateFromName(ActiveMechUnitName);
                 MechUnit mechUnit = new MechUnit(info);
                 using (mechUnit)
                 {

@@ -127,13 +127,24 @@ namespace MotionTests
         }
 
         [Fact]
-        public void CoordinatedMechUnitsOfTheFirstUnit()
+        public void CoordinatedMechUnitsOfTheActiveUnit()
         {
             using (Motion motion = new Motion())
             {
                 Assert.Equal(new[] { "ROB_1", "TRACK_1" }, motion.CoordinatedMechUnits.ConvertAll(info => info.Name));
                 Assert.Equal(BaseFrameType.LinTrack, motion.CoordinatedMechUnits[1].BaseFrameType);
                 Assert.True(motion.CoordinationExist);
+
+                motion.ActiveMechUnitName = "ROB_2";
+                try
+                {
+                    Assert.Empty(motion.CoordinatedMechUnits);
+                    Assert.False(motion.CoordinationExist);
+                }
+                finally
+                {
+                    motion.ActiveMechUnitName = "ROB_1";
+                }
             }
         }
 
