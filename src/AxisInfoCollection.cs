@@ -57,8 +57,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     /// </returns>
     public new AxisInfo this[int index]
     {
-      // Only reads go through this indexer, and they take no lock. Writes through a List<AxisInfo>
-      // reference reach the base indexer.
+      // Only reads go through this indexer, and they take the same lock as the writers. Writes
+      // through a List<AxisInfo> reference reach the base indexer.
       get  
       {
         // Stays null when the index is out of range, so null is returned unless GenerateException
@@ -66,7 +66,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         AxisInfo axisData = default(AxisInfo); 
         try
         {
-          axisData = base[index];
+          lock (SyncRoot)
+          {
+            axisData = base[index];
+          }
         }
         catch (Exception e) 
         { 

@@ -135,7 +135,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         [System.Runtime.InteropServices.DllImport("AdaptMechUnit.dll")]
         internal static extern int GetTotalPayLoad(int client, out IntPtr refName);
 
-        [System.Runtime.InteropServices.DllImport("AdaptMechUnit.dll")]
+        [System.Runtime.InteropServices.DllImport("AdaptMechUnit.dll",
+            CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         internal static extern int SetTotalPayLoad(int client, string Name);
 
         // ------------------------------------------------------------

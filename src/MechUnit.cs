@@ -38,17 +38,20 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
 
         // The name is the only key, and a second MechUnitInfo with the same name reuses the first
-        // backend as it is. The check and the add are not locked, so two constructors running at
-        // the same time for a new name can both reach Add, and the second one throws.
-        if(_mechUnits.Contains(mechInfo.Name))
+        // backend as it is. The check and the add are locked on the table, as is the release in
+        // Dispose, so two wrappers for a new name share one backend.
+        lock(_mechUnits)
         {
-          _mechUnitEx = (MechUnitEx)_mechUnits[mechInfo.Name];
-          _mechUnitEx.IncreaseNumberOfInstances();
-        }
-        else
-        {
-          _mechUnitEx = new MechUnitEx(mechInfo);
-          _mechUnits.Add(mechInfo.Name, _mechUnitEx);
+          if(_mechUnits.Contains(mechInfo.Name))
+          {
+            _mechUnitEx = (MechUnitEx)_mechUnits[mechInfo.Name];
+            _mechUnitEx.IncreaseNumberOfInstances();
+          }
+          else
+          {
+            _mechUnitEx = new MechUnitEx(mechInfo);
+            _mechUnits.Add(mechInfo.Name, _mechUnitEx);
+          }
         }
       }
       catch(System.Exception exc)
@@ -89,19 +92,23 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             }
 
             // The count is compared with zero or less rather than equal to zero, so a count that
-            // has gone below zero still releases the backend.
-            if(_mechUnitEx.DecreaseNumberOfInstances() <= 0)
+            // has gone below zero still releases the backend. The table's lock keeps a constructor
+            // from taking the backend while it is released.
+            lock(_mechUnits)
             {
-              // The name is read before the backend is disposed, because it is needed as the key
-              // for removal from the table.
-              name = _mechUnitEx.MechUnitInfo.Name;
-              _mechUnitEx.Dispose();
-            
-              // Checking the key first keeps Remove from acting on a table where the entry is
-              // already gone.
-              if(_mechUnits.Contains(name))
+              if(_mechUnitEx.DecreaseNumberOfInstances() <= 0)
               {
-                _mechUnits.Remove(name);
+                // The name is read before the backend is disposed, because it is needed as the key
+                // for removal from the table.
+                name = _mechUnitEx.MechUnitInfo.Name;
+                _mechUnitEx.Dispose();
+              
+                // Checking the key first keeps Remove from acting on a table where the entry is
+                // already gone.
+                if(_mechUnits.Contains(name))
+                {
+                  _mechUnits.Remove(name);
+                }
               }
             }
           }
@@ -1576,8 +1583,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     #region Data members
 
     /// <summary>
-    /// The table maps a unit name to its shared MechUnitEx for the whole process. It is static and
-    /// it is not locked.
+    /// The table maps a unit name to its shared MechUnitEx for the whole process. It is static, and
+    /// it is its own lock.
     /// </summary>
     private static Hashtable            _mechUnits;
     private MechUnitEx                  _mechUnitEx;

@@ -49,7 +49,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         /// <param name="index">The index of the MechUnitInfo.</param>
         public new MechUnitInfo this[int index]
         {
-            // Reads take no lock; only the methods that change the list are serialized.
+            // Reads take the same lock as the methods that change the list.
             get
             {
                 MechUnitInfo ret = new MechUnitInfo();
@@ -57,7 +57,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 {
                     // An out-of-range index ends up in the catch; if the helper does not throw, a
                     // default MechUnitInfo is returned.
-                    ret = base[index];
+                    lock (SyncRoot)
+                    {
+                        ret = base[index];
+                    }
                 }
                 catch (Exception ex)
                 {
