@@ -98,7 +98,7 @@ namespace MotionTests
         }
 
         [Fact]
-        public void AxesComeInBatchesAndAFailingBatchIsAnError()
+        public async Task AxesComeInBatchesAndAFailingBatchIsAnError()
         {
             string station = StandIn.UnitUrl("STN_1"), orbit = StandIn.UnitUrl("ORBIT_1");
             string secondBatch = StandIn.Get(station, "MotorCalibNames"), orbitAxes = StandIn.Get(orbit, "MotorCalibNames");
@@ -113,12 +113,9 @@ namespace MotionTests
                 StandIn.Set(station, "MotorCalibNames", "no header\t");
                 using (MechUnit unit = StandIn.Open("STN_1"))
                 {
-                    Task<AxisInfoCollection> read = Task.Run(() => unit.Axes);
-                    Assert.IsType<GeneralException>(Assert.Throws<AggregateException>(() => read.Wait(10000)).InnerException);
+                    await Assert.ThrowsAsync<GeneralException>(() => Task.Run(() => unit.Axes).WaitAsync(TimeSpan.FromSeconds(10)));
                     StandIn.Set(station, "MotorCalibNames", "");
-                    read = Task.Run(() => unit.Axes);
-                    Assert.True(read.Wait(10000));
-                    Assert.Single(read.Result);
+                    Assert.Single(await Task.Run(() => unit.Axes).WaitAsync(TimeSpan.FromSeconds(10)));
                 }
 
                 // A first batch that fails is an error too, and the next read asks again.
