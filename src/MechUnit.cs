@@ -1373,8 +1373,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     {
       // Several wrappers for one unit share one backend, and each wrapper hooks into it only once.
       // The first handler added subscribes this wrapper to the backend, and later handlers are
-      // only chained onto _evtJog. The flag and the chain are changed together under _lockObject
-      // so that Dispose and remove see a consistent pair.
+      // only chained onto _evtMechUnitDataChanged. The flag and the chain are changed together
+      // under _lockObject so that Dispose and remove see a consistent pair.
       add
       {
         lock(_lockObject)
@@ -1385,7 +1385,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             _bMechUnitExSubscribe           = true;
           }
         
-          _evtJog += value;
+          _evtMechUnitDataChanged += value;
         }
       }
       // Removing the last handler also removes this wrapper's single subscription on the backend.
@@ -1394,12 +1394,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       {
         lock(_lockObject)
         { 
-          _evtJog -= value;
+          _evtMechUnitDataChanged -= value;
 
           // The backend subscription is dropped only after the last handler is gone. Removing a
-          // handler that was never added leaves _evtJog unchanged, so the backend subscription is
-          // kept while other handlers remain.
-          if(_bMechUnitExSubscribe && _evtJog == null)
+          // handler that was never added leaves _evtMechUnitDataChanged unchanged, so the backend
+          // subscription is kept while other handlers remain.
+          if(_bMechUnitExSubscribe && _evtMechUnitDataChanged == null)
           {
             _mechUnitEx.MechUnitDataChanged -= new MechUnitDataEventHandlerEx(On_MechUnitDataChanged);
             _bMechUnitExSubscribe           = false;
@@ -1428,9 +1428,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         
         lock(_lockObject)
         { 
-          if (_evtJog != null)
+          if (_evtMechUnitDataChanged != null)
           {
-            subs = _evtJog.GetInvocationList();
+            subs = _evtMechUnitDataChanged.GetInvocationList();
           }
         }
         
@@ -1588,7 +1588,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     /// </summary>
     private static Hashtable            _mechUnits;
     private MechUnitEx                  _mechUnitEx;
-    private MechUnitDataEventHandler    _evtJog;
+    private MechUnitDataEventHandler    _evtMechUnitDataChanged;
     /// <summary>
     /// These hold the unit names reported back by IsIntegratedUnit and HasIntegratedUnit, which
     /// pass them by ref.

@@ -2435,12 +2435,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           // handlers are static due to the C-style interface
           lock (_lockStaticObj)
           {
-            if (_staticeEvtJog == null)
+            if (_staticEvtMechUnitDataChanged == null)
             {
-              _staticeEvtJog = new StaticDelegate<MechUnitDataEventHandlerEx>();
+              _staticEvtMechUnitDataChanged = new StaticDelegate<MechUnitDataEventHandlerEx>();
             }
 
-            _staticeEvtJog.Add(this, value);
+            _staticEvtMechUnitDataChanged.Add(this, value);
           }
         }
         catch (Exception e)
@@ -2454,9 +2454,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         {
           lock (_lockStaticObj)
           {
-            if (_staticeEvtJog != null)
+            if (_staticEvtMechUnitDataChanged != null)
             {
-              _staticeEvtJog.Remove(this, value);
+              _staticEvtMechUnitDataChanged.Remove(this, value);
             }
           }
         }
@@ -2466,8 +2466,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
       }
     }
-    private static StaticDelegate<MechUnitDataEventHandlerEx> _staticeEvtJog;
-    private MechUnitDataEventHandlerEx _evtJog;
+    private static StaticDelegate<MechUnitDataEventHandlerEx> _staticEvtMechUnitDataChanged;
+    private MechUnitDataEventHandlerEx _evtMechUnitDataChanged;
     private bool _subscribed = false;
     private Object _lockobject = null;
 
@@ -2492,7 +2492,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
           lock (_lockobject)
           {
-            _evtJog += value;
+            _evtMechUnitDataChanged += value;
           }
 
          
@@ -2508,9 +2508,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         {
           lock (_lockobject)
           {
-            _evtJog -= value;
+            _evtMechUnitDataChanged -= value;
             // The shared and RAPID hooks are released only when the last subscriber leaves.
-            if (_subscribed && _evtJog == null)
+            if (_subscribed && _evtMechUnitDataChanged == null)
             {
               StaticMechUnitDataChanged -= new MechUnitDataEventHandlerEx(OnDataChange);
               _rapid.ExecutionChange -= new Rapid.Rapid.ExecutionChangeHandler(RapidExecutionChange);
@@ -2536,11 +2536,11 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
         lock (_lockStaticObj)
         {
-          if (_staticeEvtJog != null)
+          if (_staticEvtMechUnitDataChanged != null)
           {
             // The invocation list is copied under the lock and the handlers are called outside it,
             // so handlers can subscribe or unsubscribe without deadlock.
-            list = _staticeEvtJog.GetInvocationList();
+            list = _staticEvtMechUnitDataChanged.GetInvocationList();
           }
         }
         MechUnitDataEventArgs args = new MechUnitDataEventArgs(reason);
@@ -2630,9 +2630,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
         lock (_lockobject)
         {
-          if (_evtJog != null)
+          if (_evtMechUnitDataChanged != null)
           {
-            list = _evtJog.GetInvocationList();
+            list = _evtMechUnitDataChanged.GetInvocationList();
           }
         }
 
