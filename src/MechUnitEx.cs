@@ -66,7 +66,6 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     private bool _mechUnitClientConnected;
 
     MechUnitInfo _mechUnitInfo;
-    MechUnitInfo _mechUnitType;
     private CmdServer _cServer;
     private AxisInfoCollection _axes;
     private MethodCollection _resolverOffsetCalibMethods;
@@ -2372,7 +2371,6 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         Url = mechInfo.Url;
         _mechUnitInfo = mechInfo;
-        _mechUnitType = mechInfo;
         // The command server is created before connecting; a failed connect disposes it below.
         _cServer = CmdServer.CreateCmdServer();
 
@@ -3967,7 +3965,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
           // A robot fills the six robot axes before the first external axis. Any other unit type
           // fills the external axes first.
-          if (_mechUnitType.Type == MechanicalUnitType.Robot)
+          if (_mechUnitInfo.Type == MechanicalUnitType.Robot)
           {
             target.RobAx.Rax_1 = (Single)Double.Parse(tjoints[0], MechUnit_nfi);
             target.RobAx.Rax_2 = (Single)Double.Parse(tjoints[2], MechUnit_nfi);
