@@ -866,9 +866,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_Status", ex);
           }
@@ -905,9 +905,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_Activated", ex);
           }
@@ -936,14 +936,14 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
           // These codes are passed on unchanged so callers can tell a rejection or lock from an
           // unknown error.
-          if ((int)hRes == NotConnectedCode ||
-              (int)hRes == OperationRejectedCode ||
-              (int)hRes == LockErrorCode ||
-              (int)hRes == MasterRejectCode)
+          if (hRes == NotConnectedCode ||
+              hRes == OperationRejectedCode ||
+              hRes == LockErrorCode ||
+              hRes == MasterRejectCode)
           {
             ExceptionHelp.ReThrowException(this, "set_Activated", ex);
           }
@@ -980,13 +980,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException e)
         {
-          ReturnCodeRobAPI res = (ReturnCodeRobAPI)(e.HResult);
+          int res = e.HResult;
 
-          if ((int)res == UnavailableCode)
+          if (res == UnavailableCode)
           {
             _task = Str.Empty;
           }
-          else if ((int)res == NotConnectedCode)
+          else if (res == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_Task", e);
           }
@@ -1147,9 +1147,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_ActiveToolName", ex);
           }
@@ -1175,13 +1175,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
-          if ((int)hRes == NotConnectedCode ||
-              (int)hRes == UnavailableCode ||
-              (int)hRes == OperationRejectedCode ||
-              (int)hRes == LockErrorCode ||
-              (int)hRes == MasterRejectCode)
+          if (hRes == NotConnectedCode ||
+              hRes == UnavailableCode ||
+              hRes == OperationRejectedCode ||
+              hRes == LockErrorCode ||
+              hRes == MasterRejectCode)
           {
             ExceptionHelp.ReThrowException(this, "get_ActiveToolName", ex);
           }
@@ -1215,9 +1215,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_ActiveWorkObjectName", ex);
           }
@@ -1243,14 +1243,14 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
 
-          if ((int)hRes == NotConnectedCode ||
-              (int)hRes == UnavailableCode ||
-              (int)hRes == OperationRejectedCode ||
-              (int)hRes == LockErrorCode ||
-              (int)hRes == MasterRejectCode)
+          if (hRes == NotConnectedCode ||
+              hRes == UnavailableCode ||
+              hRes == OperationRejectedCode ||
+              hRes == LockErrorCode ||
+              hRes == MasterRejectCode)
           {
             ExceptionHelp.ReThrowException(this, "set_ActiveWorkObjectName", ex);
           }
@@ -1283,9 +1283,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_ActivePayLoadName", ex);
           }
@@ -1311,13 +1311,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
-          if ((int)hRes == NotConnectedCode ||
-              (int)hRes == UnavailableCode ||
-              (int)hRes == OperationRejectedCode ||
-              (int)hRes == LockErrorCode ||
-              (int)hRes == MasterRejectCode)
+          if (hRes == NotConnectedCode ||
+              hRes == UnavailableCode ||
+              hRes == OperationRejectedCode ||
+              hRes == LockErrorCode ||
+              hRes == MasterRejectCode)
           {
             ExceptionHelp.ReThrowException(this, "set_ActivePayLoadName", ex);
           }
@@ -1350,9 +1350,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+          int status = ex.HResult;
 
-          if ((int)status == NotConnectedCode)
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_TotalPayLoadName", ex);
           }
@@ -1378,13 +1378,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
-          if ((int)hRes == NotConnectedCode ||
-              (int)hRes == UnavailableCode ||
-              (int)hRes == OperationRejectedCode ||
-              (int)hRes == LockErrorCode ||
-              (int)hRes == MasterRejectCode)
+          if (hRes == NotConnectedCode ||
+              hRes == UnavailableCode ||
+              hRes == OperationRejectedCode ||
+              hRes == LockErrorCode ||
+              hRes == MasterRejectCode)
           {
             ExceptionHelp.ReThrowException(this, "set_TotalPayLoadName", ex);
           }
@@ -1436,9 +1436,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
-          if ((int)hRes == NotConnectedCode)
+          if (hRes == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_CoordSystem", ex);
           }
@@ -1495,9 +1495,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+          int hRes = ex.HResult;
 
-          if ((int)hRes == NotConnectedCode)
+          if (hRes == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "set_CoordSystem", ex);
           }
@@ -1529,8 +1529,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
-          if ((int)status == NotConnectedCode)
+          int status = ex.HResult;
+          if (status == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "get_MotionMode", ex);
           }
@@ -1563,8 +1563,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         }
         catch (GeneralException ex)
         {
-          ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
-          if ((int)hRes == NotConnectedCode)
+          int hRes = ex.HResult;
+          if (hRes == NotConnectedCode)
           {
             ExceptionHelp.ReThrowException(this, "set_MotionMode", ex);
           }
@@ -2327,19 +2327,19 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
         // Controller rejections are turned into specific exception types so callers can tell a
         // range error from a permission error.
-        if ((int)hRes == InvalidArgumentCode)
+        if (hRes == InvalidArgumentCode)
         {
           throw new ArgumentOutOfRangeException("Attribute is out of range");
         }
-        else if ((int)hRes == UasRejectCode)
+        else if (hRes == UasRejectCode)
         {
           throw new UasRejectException(ex, GetType().ToString(), "SetUserDefIncStepSize", null);
         }
-        else if ((int)hRes == MasterRejectCode)
+        else if (hRes == MasterRejectCode)
         {
           throw new MasterRejectException(ex, GetType().ToString(), "SetUserDefIncStepSize", null);
         }
@@ -2737,9 +2737,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "SetMotionMode", ex);
         }
@@ -2771,9 +2771,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "SetMotionMode", ex);
         }
@@ -2815,9 +2815,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "GetMotionMode", ex);
         }
@@ -2857,9 +2857,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "CheckMotionMode", ex);
         }
@@ -2927,9 +2927,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "GetValidMotionModes", ex);
         }
@@ -3165,9 +3165,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "SetMotionModeOnController", ex);
         }
@@ -3228,9 +3228,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "GetMotionModeFromController", ex);
         }
@@ -3425,8 +3425,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
-        if ((int)status == NotConnectedCode)
+        int status = ex.HResult;
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException("MechUnit.cs", "GetMechUnitStatus", ex);
         }
@@ -3555,9 +3555,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "GetLogicalAxis", ex);
         }
@@ -4049,16 +4049,16 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           catch (GeneralException e)
           {
             res = false;
-            ReturnCodeRobAPI status = (ReturnCodeRobAPI)e.HResult;
-            if ((int)status == OperationRejectedCode)
+            int status = e.HResult;
+            if (status == OperationRejectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
-            else if ((int)status == MasterRejectCode)
+            else if (status == MasterRejectCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
-            else if ((int)status == NotConnectedCode)
+            else if (status == NotConnectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
@@ -4091,8 +4091,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
-        if ((int)status == NotConnectedCode)
+        int status = ex.HResult;
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "RunFineCalibration", ex);
         }
@@ -4129,16 +4129,16 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           {
             res = false;
 
-            ReturnCodeRobAPI status = (ReturnCodeRobAPI)e.HResult;
-            if ((int)status == OperationRejectedCode)
+            int status = e.HResult;
+            if (status == OperationRejectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
-            else if ((int)status == MasterRejectCode)
+            else if (status == MasterRejectCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
-            else if ((int)status == NotConnectedCode)
+            else if (status == NotConnectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunFineCalibration", e);
             }
@@ -4173,8 +4173,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
-        if ((int)status == NotConnectedCode)
+        int status = ex.HResult;
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "RunCommutation", ex);
         }
@@ -4210,12 +4210,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           catch (GeneralException e)
           {
             res = false;
-            ReturnCodeRobAPI status = (ReturnCodeRobAPI)e.HResult;
-            if ((int)status == OperationRejectedCode)
+            int status = e.HResult;
+            if (status == OperationRejectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunRevCountersCalibration", e);
             }
-            else if ((int)status == NotConnectedCode)
+            else if (status == NotConnectedCode)
             {
               ExceptionHelp.TraceUnhandledSystemExceptions(this, "RunRevCountersCalibration", e);
             }
@@ -4246,9 +4246,9 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI status = (ReturnCodeRobAPI)(ex.HResult);
+        int status = ex.HResult;
 
-        if ((int)status == NotConnectedCode)
+        if (status == NotConnectedCode)
         {
           ExceptionHelp.ReThrowException(this, "RunFineCalibration", ex);
         }
@@ -4320,10 +4320,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == MechUnitNotCalibratedCode) ||
-            ((int)hRes == NotConnectedCode))
+        if ((hRes == MechUnitNotCalibratedCode) ||
+            (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateMasterRobotBase", ex);
         }
@@ -4389,12 +4389,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-            ((int)hRes == CalibrationError2Code) ||
-            ((int)hRes == CalibrationError3Code) ||
-            ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+            (hRes == CalibrationError2Code) ||
+            (hRes == CalibrationError3Code) ||
+            (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateMasterRobotBaseRelative", ex);
         }
@@ -4514,13 +4514,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-            ((int)hRes == CalibrationError2Code) ||
-            ((int)hRes == CalibrationError3Code) ||
-            ((int)hRes == CalibrationError4Code) ||
-            ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+            (hRes == CalibrationError2Code) ||
+            (hRes == CalibrationError3Code) ||
+            (hRes == CalibrationError4Code) ||
+            (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateRobotAxisRot", ex);
         }
@@ -4578,12 +4578,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-          ((int)hRes == BaseFrameCalibrationErrorCode) ||
-          ((int)hRes == BaseFrameCalibrationError2Code) ||
-          ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+          (hRes == BaseFrameCalibrationErrorCode) ||
+          (hRes == BaseFrameCalibrationError2Code) ||
+          (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateSingleTrack", ex);
         }
@@ -4697,11 +4697,11 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-          ((int)hRes == CalibrationError2Code) ||
-          ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+          (hRes == CalibrationError2Code) ||
+          (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateSingleUserLin", ex);
         }
@@ -4782,13 +4782,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-            ((int)hRes == CalibrationError2Code) ||
-          ((int)hRes == CalibrationError4Code) ||
-          ((int)hRes == MechUnitNotCalibratedCode) ||
-          ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+            (hRes == CalibrationError2Code) ||
+          (hRes == CalibrationError4Code) ||
+          (hRes == MechUnitNotCalibratedCode) ||
+          (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateRotExtCtrlZdef", ex);
         }
@@ -4846,13 +4846,13 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       }
       catch (GeneralException ex)
       {
-        ReturnCodeRobAPI hRes = (ReturnCodeRobAPI)(ex.HResult);
+        int hRes = ex.HResult;
 
-        if (((int)hRes == CalibrationError1Code) ||
-          ((int)hRes == CalibrationError2Code) ||
-          ((int)hRes == CalibrationError4Code) ||
-          ((int)hRes == MechUnitNotCalibratedCode) ||
-          ((int)hRes == NotConnectedCode))
+        if ((hRes == CalibrationError1Code) ||
+          (hRes == CalibrationError2Code) ||
+          (hRes == CalibrationError4Code) ||
+          (hRes == MechUnitNotCalibratedCode) ||
+          (hRes == NotConnectedCode))
         {
           ExceptionHelp.ReThrowException(this, "CalibrateExternalRobotNomBase", ex);
         }
