@@ -479,7 +479,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 // A null pointer yields an empty string and nothing is freed.
                 if (ptr != IntPtr.Zero)
                 {
-                    name = System.Runtime.InteropServices.Marshal.PtrToStringUni((IntPtr)ptr);
+                    name = System.Runtime.InteropServices.Marshal.PtrToStringUni(ptr);
 
                     if (release == true)
                     {

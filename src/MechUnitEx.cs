@@ -3849,10 +3849,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           target.Trans.X = (Single)Double.Parse(joints[0], MechUnit_nfi);
           target.Trans.Y = (Single)Double.Parse(joints[1], MechUnit_nfi);
           target.Trans.Z = (Single)Double.Parse(joints[2], MechUnit_nfi);
-          target.Rot.Q1 = (Double)Double.Parse(joints[3], MechUnit_nfi);
-          target.Rot.Q2 = (Double)Double.Parse(joints[4], MechUnit_nfi);
-          target.Rot.Q3 = (Double)Double.Parse(joints[5], MechUnit_nfi);
-          target.Rot.Q4 = (Double)Double.Parse(joints[6], MechUnit_nfi);
+          target.Rot.Q1 = Double.Parse(joints[3], MechUnit_nfi);
+          target.Rot.Q2 = Double.Parse(joints[4], MechUnit_nfi);
+          target.Rot.Q3 = Double.Parse(joints[5], MechUnit_nfi);
+          target.Rot.Q4 = Double.Parse(joints[6], MechUnit_nfi);
           target.Robconf.Cf1 = Int32.Parse(joints[7], MechUnit_nfi);
           target.Robconf.Cf4 = Int32.Parse(joints[8], MechUnit_nfi);
           target.Robconf.Cf6 = Int32.Parse(joints[9], MechUnit_nfi);
@@ -4277,7 +4277,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         int points = 0;
         // Every RobTarget parameter is counted, so the point count sent includes ElongX and ElongZ
         // as well as Point1..Point4.
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4423,7 +4423,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
         // Only RobTarget parameters count as points; the AxisNo parameter is skipped by this type
         // check.
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4546,7 +4546,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         System.Text.StringBuilder posArgs = new System.Text.StringBuilder();
         int points = 0;
 
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4634,7 +4634,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
         int points = 0;
 
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4728,7 +4728,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         System.Text.StringBuilder zdef = new System.Text.StringBuilder();
         int points = 0;
 
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4814,7 +4814,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         System.Text.StringBuilder posArgs = new System.Text.StringBuilder();
         int points = 0;
 
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.RobTarget)
           {
@@ -4939,7 +4939,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         Pose p = new Pose();
         // Only the first Pose parameter in the result is used. If there is none, a default Pose is
         // written to the base frame.
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.Pose)
           {
@@ -4973,7 +4973,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       {
         MethodParameterCollection parameters = (MethodParameterCollection)me.Result;
         Pose p = new Pose();
-        foreach (MethodParameter param in (ArrayList)parameters)
+        foreach (MethodParameter param in parameters)
         {
           if (param.Type == RapidDataType.Pose)
           {
