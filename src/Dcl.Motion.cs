@@ -630,10 +630,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                     _dclCfg.ReadData(path.ToString(), out svalue);
 
                     // Must use same culture info as set below in SetResolverOffset
-                    float fBuff = Single.Parse(svalue, MechUnitEx.MechUnit_nfi);
-
-                    float fTemp = System.Convert.ToSingle(svalue, MechUnitEx.MechUnit_nfi);
-                    value = fTemp;
+                    value = Single.Parse(svalue, MechUnitEx.MechUnit_nfi);
                 }
                 catch(DRAVEVIO.Robotics.GeneralException exc)
                 {

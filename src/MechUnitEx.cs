@@ -2244,8 +2244,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
           DclCfg.ReadData(url, out strValue);
           // The invariant culture is used so "0.5" parses the same in every locale.
-          double returnValue = double.Parse(strValue, System.Globalization.CultureInfo.InvariantCulture);
-          return returnValue;
+          return double.Parse(strValue, System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {
@@ -2670,7 +2669,6 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
       {
         _cServer.Get(Url, "AxisPoseType", Str.Empty, out res);
 
-        int size = 0;
         AxisPoseType tmpType;
 
         // The loop relies on the enum values running consecutively from Undefined to RotAxes. A
@@ -2681,8 +2679,6 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
           {
             axisPoseType = tmpType;
           }
-
-          size++;
         }
       }
       catch (GeneralException ex)
@@ -2802,9 +2798,8 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         // Reorientation. If nothing is stored, Axis1To3 is used.
         motionMode = RetrieveMotionMode(MechUnitInfo);
       }
-      catch (ArgumentException e)
+      catch (ArgumentException)
       {
-        e.GetHashCode();
         motionMode = MotionModeType.Axis1To3;
       }
       try
@@ -4667,8 +4662,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
               // Any other logical axis, including -1 when the unit is not an external joint, sends
               // the same fixed placeholder value for every point.
               default:
-                float tmp = 9e9f;
-                s = tmp.ToString("G9");
+                s = 9e9f.ToString("G9");
                 break;
             }
 

@@ -78,15 +78,12 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 // member name, and a text that names none leaves Undefined.
                 cServer.Get(url, "BaseFrameType", string.Empty, out cbuf);
 
-                int i = 0;
-                // The counter i is incremented but never read; the match is decided by name alone.
                 foreach (BaseFrameType tmpbaseFrameType in Enum.GetValues(typeof(BaseFrameType)))
                 {
                     if (tmpbaseFrameType.ToString() == cbuf)
                     {
                         baseFrameType = tmpbaseFrameType;
                     }
-                    i++;
                 }
             }
             catch (GeneralException ex)
