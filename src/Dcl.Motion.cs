@@ -197,7 +197,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             try
             { 
                 // The native flag is an int, so the bool is passed as 0 or 1.
-                hRes = GetCoordinatedMechUnits(client, ((bCalibrated==false) ? 0 : 1), out ptrData, ref count, ref size);
+                hRes = GetCoordinatedMechUnits(client, (bCalibrated ? 1 : 0), out ptrData, ref count, ref size);
                 if (hRes >= 0)
                 {
                     // `names` is assigned only on success, so on failure the caller's array is
@@ -481,7 +481,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 {
                     name = System.Runtime.InteropServices.Marshal.PtrToStringUni(ptr);
 
-                    if (release == true)
+                    if (release)
                     {
                         FreeString(ptr);
                     }
@@ -710,10 +710,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
                     // The comparison ignores case, so "true" and "True" both count. Any other
                     // text, including an empty string, gives false.
-                    if (svalue.ToUpper() == "TRUE")
-                        ret = true;
-                    else
-                        ret = false;
+                    ret = svalue.ToUpper() == "TRUE";
                 }
                 catch(DRAVEVIO.Robotics.GeneralException exc)
                 {
@@ -757,10 +754,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                     string svalue;
                     _dclCfg.ReadData(path.ToString(), out svalue);
 
-                    if (svalue.ToUpper() == "TRUE")
-                        ret = true;
-                    else
-                        ret = false;
+                    ret = svalue.ToUpper() == "TRUE";
                 }
                 catch(DRAVEVIO.Robotics.GeneralException exc)
                 {

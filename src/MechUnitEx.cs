@@ -5067,7 +5067,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             {
               rtn.RobCalibJointItems[ind] = new RobCalibrationJointItem();
               // Only the value 1 counts as shown; any other number gives false.
-              rtn.RobCalibJointItems[ind].ShowAxis = (Int32.Parse(data[i].Substring(5)) == 1 ? true : false);
+              rtn.RobCalibJointItems[ind].ShowAxis = Int32.Parse(data[i].Substring(5)) == 1;
               rtn.RobCalibJointItems[ind].JointName = data[i + 1].Substring(5);
               rtn.RobCalibJointItems[ind].FactoryCalibrationMethod = data[i + 2].Substring(6);
               rtn.RobCalibJointItems[ind].CurrentCalibrationMethod = data[i + 3].Substring(6);
@@ -5109,7 +5109,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         DclCfg.ReadData(url, out _enableLeadThroughMenu);
         // Lead-through counts as available if the configuration value is not empty, whatever it
         // contains.
-        rtn = ( ( String.IsNullOrEmpty(_enableLeadThroughMenu) ) ? false : true);
+        rtn = !String.IsNullOrEmpty(_enableLeadThroughMenu);
 
       }
       catch (Exception ex) 

@@ -499,7 +499,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                                 // IsIntegratedUnit; integrated units are left out of the list.
                                 using (MechUnit mechUnit = new MechUnit(info))
                                 {
-                                    if (mechUnit.IsIntegratedUnit == false)
+                                    if (!mechUnit.IsIntegratedUnit)
                                     {
                                         _mechUnitInfos.Add(info);
                                     }

@@ -35,7 +35,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 			{
 				// Zero means no serial number was read, and every cabinet status below then
 				// reports NOT_VALID instead of its stored value.
-				return _cabinetSerialNumberValid == 0 ? false : true;
+				return _cabinetSerialNumberValid != 0;
 			}
 		}
 		public string CabinetSerialNumber
@@ -80,7 +80,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 			{
 				// Same rule as the cabinet flag: zero means invalid and the sensor statuses report
 				// NOT_VALID.
-				return _sensorSerialNumberValid == 0 ? false : true;
+				return _sensorSerialNumberValid != 0;
 			}
 		}
 		public string SensorSerialNumber
