@@ -915,10 +915,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
             {
                 // The command-server argument takes the form "-Axis <index>". For example, Index 3
                 // sends "-Axis 3".
-                System.Text.StringBuilder path = new System.Text.StringBuilder("-Axis ");
-                path.Append(axisInfo.Index.ToString());
+                System.Text.StringBuilder args = new System.Text.StringBuilder("-Axis ");
+                args.Append(axisInfo.Index.ToString());
 
-                Motion.CallCmdServer(axisInfo.Parent.Url, "Status", path.ToString(), out tempStatus);
+                Motion.CallCmdServer(axisInfo.Parent.Url, "Status", args.ToString(), out tempStatus);
                 // The reply text is parsed into the status enum. If the call throws, the method
                 // returns None unless the exception is passed on.
                 status = MechUnitEx.ParseStatus(tempStatus);

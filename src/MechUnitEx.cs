@@ -5009,10 +5009,10 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
     {
       try
       {
-        string sendstr;
+        string calibrationInfo;
 
-        Motion.CallCmdServer(Url, "CalibrationInfo", Str.Empty, out sendstr);
-        return UnpackCalibrationData(sendstr);
+        Motion.CallCmdServer(Url, "CalibrationInfo", Str.Empty, out calibrationInfo);
+        return UnpackCalibrationData(calibrationInfo);
       }
       catch (GeneralException ex)
       {

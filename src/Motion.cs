@@ -536,7 +536,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
                 try
                 {
                     mechUnitInfos = new MechUnitInfoCollection();
-                    string[] strMechUnit = GetCoordinateMechUnitsName();
+                    string[] strMechUnit = GetCoordinatedMechUnitsName();
                     foreach (string str in strMechUnit)
                     {
                         // Each name is looked up in MechUnits; a name not in that list adds a
@@ -566,7 +566,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         {
             get
             {
-                string[] strMechUnit = GetCoordinateMechUnitsName();
+                string[] strMechUnit = GetCoordinatedMechUnitsName();
                 // The list includes the current unit itself, so coordination exists only when more
                 // than one name is returned.
                 return (strMechUnit.Length > 1);
@@ -787,16 +787,16 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         /// <returns>Zero indicates success.</returns>
         public int GetCBCState(int driveModuleIndex, ref CBCState state)
         {
-            string strModeList = string.Empty;
+            string strState = string.Empty;
             // Remains -1 when the controller call itself throws and the error is not rethrown.
             int retnValue = -1;
             try
             {
                 string args = string.Format("-drive_module {0}", driveModuleIndex);
-                retnValue = _cServer.Get(Url, "CyclicBrakeCheckState", args, out strModeList);
+                retnValue = _cServer.Get(Url, "CyclicBrakeCheckState", args, out strState);
                 // The reply has the form label value pairs: token 1 is the next-check value, token
                 // 3 the test result and token 5 the status. A shorter reply ends in the catch.
-                string[] strings = strModeList.Split(" \t".ToCharArray());
+                string[] strings = strState.Split(" \t".ToCharArray());
 
                 state.NextCBC = Convert.ToInt32(strings[1]);
                 
@@ -910,7 +910,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
 
         #region Help methods
 
-        private string[] GetCoordinateMechUnitsName()
+        private string[] GetCoordinatedMechUnitsName()
         {
             string[] mechUnitIDs = new string[0];
             try
