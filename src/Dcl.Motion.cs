@@ -565,7 +565,7 @@ namespace DRAVEVIO.Robotics.Dcl.Motion
         /// The lock object is shared by all Axis instances and guards both `_refCount` and the
         /// shared `_dclCfg`.
         /// </summary>
-        private static object _refCountObj = _refCount;
+        private static object _refCountObj = new object();
         private static Cfg.Cfg _dclCfg;
 
         private string _motorCalibUrl;
